@@ -62,7 +62,7 @@ largeMap.m_onLeftUp?.Invoke(largeMap);
 Input.Release(KeyCode.LeftControl);
 // The stand-in's large map puts the screen's centre at the world's origin, 2 units a pixel.
 Vector3 target = new Vector3((mapClick.x - Screen.width / 2f) * 2, 0, (mapClick.y - Screen.height / 2f) * 2);
-for (int s = 1; s <= 8; s++)
+for (int s = 1; s <= 12; s++)
 {
     Frames(second);
     Console.WriteLine($"  {s} s: heading {Heading(ship.transform.forward):F1}°, bearing to {target} {Heading(target - ship.transform.position):F1}°");
