@@ -46,14 +46,20 @@ namespace BepInEx.Configuration
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
 
         private readonly string path;
+        // What the file gave when last read: at start and on each Reload.
+        private Dictionary<(string, string), string> values;
 
-        public ConfigFile(string configPath) => path = configPath;
+        public ConfigFile(string configPath)
+        {
+            path = configPath;
+            values = Read();
+        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             var entry = new ConfigEntry<T>(defaultValue, configDescription);
             entries[(section, key)] = entry;
-            if (Read().TryGetValue((section, key), out string text))
+            if (values.TryGetValue((section, key), out string text))
                 entry.SetSerializedValue(text);
             return entry;
         }
@@ -61,7 +67,8 @@ namespace BepInEx.Configuration
         /// <summary>Reads the file again and sets each bound entry it gives a value for.</summary>
         public void Reload()
         {
-            foreach (KeyValuePair<(string, string), string> value in Read())
+            values = Read();
+            foreach (KeyValuePair<(string, string), string> value in values)
             {
                 if (entries.TryGetValue(value.Key, out ConfigEntryBase entry))
                     entry.SetSerializedValue(value.Value);
