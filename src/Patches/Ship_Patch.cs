@@ -11,7 +11,7 @@ namespace ShipNavigator.Patches
         /// Resolved once by reflection; stays null if the method is not found, which the
         /// null-conditional call tolerates.
         /// </summary>
-        private static readonly MethodInfo UpdateSailSize = AccessTools.Method(typeof(Ship), "UpdateSailSize", new Type[] { typeof(float) }, null);
+        private static readonly MethodInfo UpdateSailSize = AccessTools.Method(typeof(Ship), "UpdateSailSize", new Type[] { typeof(float) });
 
         internal static Vector3 steerDirection;
         internal static bool isAutoSteerOn = false;
